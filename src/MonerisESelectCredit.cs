@@ -168,11 +168,13 @@ namespace MonerisESP
                 "esqa.moneris.com|02|YOUR_STORE_ID|YOUR_API_TOKEN|",
                 d.ToString("ddHHmmss"),
                 "|1.00|;4242424242424242=09121218184697111130?|||00|||");
+            if (args.Length > 0) testReq = args[0];
 
             IMonerisESP t = new MonerisESelectCredit();
             t.strRequest = testReq;
-            t.DoTrans();
+            Console.WriteLine(t.DoTrans());
             testReq = t.strResponse;
+            Console.WriteLine(testReq);
         }
     }
 }
