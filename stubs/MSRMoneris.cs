@@ -64,6 +64,7 @@ namespace MSRMoneris
 
     public class HttpsPostRequest
     {
+        protected static HttpClient _objClient = new HttpClient();
         protected Receipt _objReceipt;
 
         public HttpsPostRequest(string host, string store_id, string api_token, Transaction objTrans)
@@ -72,7 +73,7 @@ namespace MSRMoneris
                 new XElement("api_token", api_token), objTrans.ToXml());
             try
             {
-                string reply = new HttpClient().PostAsync("http://" + host + "/", new StringContent(objRequest.ToString()))
+                string reply = _objClient.PostAsync("http://" + host + "/", new StringContent(objRequest.ToString()))
                     .Result.Content.ReadAsStringAsync().Result;
                 _objReceipt = new Receipt(XElement.Parse(reply).Element("receipt"));
             }
