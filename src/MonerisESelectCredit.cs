@@ -99,28 +99,22 @@ namespace MonerisESP
             int iTransCode = int.Parse(transCode);
             switch (iTransCode)
             {
-                //TRANSCODE_AUTH 
-                case 1:
+                case TRANSCODE_AUTH:
                     _objTrans = new MSRMoneris.Track2PreAuth(order_id, amount, track2, pan,expdate, pos_code);
                     break;
-                //TRANSCODE_SALE 
-                case 2:
+                case TRANSCODE_SALE:
                     _objTrans = new MSRMoneris.Track2Purchase(order_id, amount, track2,pan, expdate, pos_code);
                     break;
-                //TRANSCODE_VOID 
-                case 3:
+                case TRANSCODE_VOID:
                     _objTrans = new MSRMoneris.Track2PurchaseCorrection(order_id, txn_number);
                     break;
-                //TRANSCODE_REFUND
-                case 4:
+                case TRANSCODE_REFUND:
                     _objTrans = new MSRMoneris.Track2IndependentRefund(order_id, amount, track2, pan, expdate, pos_code);
                     break;
-                //TRANSCODE_FINALIZE
-                case 5:
+                case TRANSCODE_FINALIZE:
                     _objTrans = new MSRMoneris.Track2Completion(order_id, amount, txn_number);
                     break;
-                //TRANSCODE_BATCH
-                case 6:
+                case TRANSCODE_BATCH:
                     _objTrans = new MSRMoneris.BatchClose(ecr_number);
                     break;
                 default:
@@ -147,7 +141,7 @@ namespace MonerisESP
             }
 
             //If post request fails, _objReceipt contains error
-            if (int.Parse(transCode).Equals(6)
+            if (iTransCode == TRANSCODE_BATCH
                 && !_objReceipt.GetReceiptId().Equals("Global Error Receipt"))
             {
                 bRet = true;
