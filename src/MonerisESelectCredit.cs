@@ -167,8 +167,7 @@ namespace MonerisESP
             IMonerisESP t = new MonerisESelectCredit();
             t.strRequest = testReq;
             Console.WriteLine(t.DoTrans());
-            testReq = t.strResponse;
-            Console.WriteLine(testReq);
+            Console.WriteLine(t.strResponse);
         }
     }
 }
